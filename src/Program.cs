@@ -31,10 +31,8 @@ namespace PurgeArchive
             }
 
             PurgeArchive PA = new PurgeArchive();
-            // Path is joined by plain concatenation, so the registry value must end with a
-            // backslash or the log lands beside the archive folder. CreateText truncates the
-            // previous run's log.
-            StreamWriter sw = File.CreateText(string.Format(PA.archivePath + @"PurgeArchive.log"));
+            // CreateText truncates the previous run's log.
+            StreamWriter sw = File.CreateText(Path.Combine(PA.archivePath, @"PurgeArchive.log"));
 
             sw.WriteLine(string.Format("PurgeArchive running - {0}", DateTime.Now.ToString()));
             sw.WriteLine("");

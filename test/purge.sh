@@ -43,5 +43,9 @@ check "argument 5: folders older than 5 days go, younger ones stay" \
   'run 5 && [ ! -e "$archive/old10" ] && [ ! -e "$archive/mid6" ] && [ -d "$archive/new3" ] &&
    grep -qx "Purging files older than 5 days." "$log" && [ "$(grep -c "^Deleting directory" "$log")" = 2 ]'
 
+setup "$archive"
+check "archivePath without a trailing separator: the log is inside the archive folder" \
+  'run && grep -qx "Deleting directory $archive/old10" "$log"'
+
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
