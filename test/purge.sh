@@ -7,6 +7,7 @@ tmp=$(mktemp -d)
 trap 'rm -rf "$tmp"' EXIT
 export MONO_REGISTRY_PATH="$tmp/registry"
 archive="$tmp/archive"
+log="$archive/PurgeArchive.log"
 passed=0
 failed=0
 
@@ -32,7 +33,6 @@ run() { mono src/bin/Debug/net48/PurgeArchive.exe "$@"; }
 setup "$archive/"
 check "no argument: folders older than 7 days go with their contents, younger ones stay" \
   'run && [ ! -e "$archive/old10" ] && [ -d "$archive/mid6" ] && [ -d "$archive/new3" ]'
-log="$archive/PurgeArchive.log"
 check "log: start time, archive path, days and one line for each deleted folder" \
   'grep -q "^PurgeArchive running - " "$log" && grep -qx "Archive Path: $archive/" "$log" &&
    grep -qx "Purging files older than 7 days." "$log" &&
