@@ -51,8 +51,16 @@ namespace PurgeArchive
                 if (DateTime.Now.Subtract(CreateDate).TotalDays > purgeDays)
                 {
                     // Recursive delete removes all contents.
-                    Directory.Delete(dir, true);
-                    sw.WriteLine(string.Format("Deleting directory {0}", dir));
+                    try
+                    {
+                        Directory.Delete(dir, true);
+                        sw.WriteLine(string.Format("Deleting directory {0}", dir));
+                    }
+                    catch (Exception ex)
+                    {
+                        sw.WriteLine(string.Format("Could not delete directory {0}: {1}", dir, ex.Message));
+                        Environment.ExitCode = 1;
+                    }
                 }
             }
 

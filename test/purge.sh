@@ -47,5 +47,11 @@ setup "$archive"
 check "archivePath without a trailing separator: the log is inside the archive folder" \
   'run && grep -qx "Deleting directory $archive/old10" "$log"'
 
+setup "$archive"
+chattr +i "$archive/old10/inner/file.txt"
+check "a folder that can't be deleted is logged, the rest still go and the run fails" \
+  'run 5; r=$?; chattr -i "$archive/old10/inner/file.txt"; [ $r = 1 ] && [ ! -e "$archive/mid6" ] &&
+   grep -q "^Could not delete directory $archive/old10: " "$log"'
+
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
